@@ -144,6 +144,30 @@ namespace arduinoMonitor
                 // The receive handler is attached only after the optional reset, so bytes the
                 // board emits while restarting are read by no handler.
                 serialPort1.DataReceived += new System.IO.Ports.SerialDataReceivedEventHandler(serialportDataReceived);
+                // Mono never raises DataReceived on Linux, so there a background thread polls
+                // BytesToRead and calls the handler; it ends when the port is closed or disposed.
+                if (Type.GetType("Mono.Runtime") != null)
+                {
+                    System.IO.Ports.SerialPort port = serialPort1;
+                    Thread receiver = new Thread(() =>
+                    {
+                        try
+                        {
+                            while (port.IsOpen)
+                            {
+                                if (port.BytesToRead > 0)
+                                    serialportDataReceived(port, null);
+                                else
+                                    Thread.Sleep(1);
+                            }
+                        }
+                        catch (Exception)
+                        {
+                        }
+                    });
+                    receiver.IsBackground = true;
+                    receiver.Start();
+                }
 
                 tick = 0;
                 reportStatus = 0;
@@ -685,7 +709,7 @@ namespace arduinoMonitor
             reportStatus=0;
             tick=0;
         }
-        void serialWriteString(string s)
+        public void serialWriteString(string s)
         {
             if (serialPort1 == null || !serialPort1.IsOpen)
                 return;
