@@ -109,7 +109,7 @@ namespace arduinoMonitor
         void listButton_Click(object sender, EventArgs e)
         {
             if (arduino != null)
-                arduino.serialWrite(new byte[] { 127, (byte)iArduinoCmd.REPORT_PROG_LIST }, 2);
+                arduino.serialWrite(new byte[] { (byte)iArduinoCmd.STX, (byte)iArduinoCmd.REPORT_PROG_LIST }, 2);
         }
 
         void termInput_KeyDown(object sender, KeyEventArgs e)
