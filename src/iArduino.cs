@@ -118,6 +118,8 @@ namespace arduinoMonitor
             }
 
             serialPort1 = new System.IO.Ports.SerialPort(comPort, 115200, System.IO.Ports.Parity.None, 8, StopBits.One);
+            // A report cut short times out instead of blocking the receiver for good.
+            serialPort1.ReadTimeout = 500;
             if (serialPort1 == null)
             {
                 Dispose();
@@ -235,7 +237,13 @@ namespace arduinoMonitor
                     // frame synchronously from the port; only bytes outside a frame reach rxbuf.
                     if (b == IAR_START_CHAR)
                     {
-                        AnalyzeSerialReport();
+                        try
+                        {
+                            AnalyzeSerialReport();
+                        }
+                        catch (TimeoutException)
+                        {
+                        }
                         continue;
                     }
 
@@ -249,7 +257,8 @@ namespace arduinoMonitor
 
         /// <summary>
         /// Parses one report after its start byte. Each case reads a fixed byte count with blocking
-        /// ReadByte, so a short frame stalls the receive thread until data or timeout.
+        /// ReadByte, so a short frame stalls the receive thread until data or the read timeout,
+        /// after which the receive handler drops the frame.
         /// </summary>
         void AnalyzeSerialReport()
         {
@@ -680,16 +689,11 @@ namespace arduinoMonitor
                     try
                     {
                         serialPort1.Write(buf, 0, sz);
+                        txbytes += sz;
                     }
                     catch (Exception	ex)
                     {
                         System.Console.WriteLine(ex.Message);
-                    }
-                    finally
-                    {
-                        // The counter runs in finally, so bytes are counted even when the write
-                        // throws.
-                        txbytes += sz;
                     }
                 }
             }

@@ -2,10 +2,11 @@
 """Stand-in for the Arduino board (a device, not rebuilt), written from what src/iArduino.cs
 sends and parses. It opens a pty pair in raw mode, links its device to LINK and serves until
 killed: `127, cmd` requests get their reports, `127, cmd, a, b` commands change the pins, and
-every other byte is echoed back as the board's text.
+every other byte is echoed back as the board's text. --stall cuts its first time report short, as a
+board that restarts while it reports, and it answers again from the next request on.
 
 python3 stubs/board.py LINK [--leonard] [--analog CH=VALUE]... [--high PIN]... [--var NAME=VALUE]...
-                            [--program FILE]
+                            [--program FILE] [--stall]
 """
 import argparse
 import errno
@@ -32,6 +33,7 @@ LEONARD_CHANNELS = {**MEGA_CHANNELS, 4: 6, 6: 7, 8: 8, 9: 9, 10: 10, 12: 11}
 class Board:
     def __init__(self, args):
         self.leonard = args.leonard
+        self.stall = args.stall
         self.ports = LEONARD_PORTS if self.leonard else MEGA_PORTS
         self.channels = LEONARD_CHANNELS if self.leonard else MEGA_CHANNELS
         self.analog = dict(args.analog)
@@ -66,6 +68,9 @@ class Board:
             out += bytes([1 if self.leonard else 0])
         elif cmd == 15:
             out += struct.pack(">I", int((time.monotonic() - self.start) * 1000) & 0xFFFFFFFF)
+            if self.stall:
+                self.stall = False
+                return out[:4]
         elif cmd == 1:
             out += struct.pack(">26h", *self.variables)
         elif cmd == 2:
@@ -148,6 +153,7 @@ def main():
     parser.add_argument("--high", action="append", default=[], type=int)
     parser.add_argument("--var", action="append", default=[], type=lambda t: pair(t, str))
     parser.add_argument("--program")
+    parser.add_argument("--stall", action="store_true")
     args = parser.parse_args()
     board = Board(args)
     link = args.link

@@ -5,6 +5,7 @@ namespace arduinoMonitor
     using System.IO;
     using System.Text;
     using System.Threading;
+    using System.Threading.Tasks;
     using Xunit;
 
     // Runs iArduinoTerminal against stubs/board.py on a pseudo-terminal, ticked as the window's
@@ -148,6 +149,23 @@ namespace arduinoMonitor
                 Assert.Contains(arduino.arduinoProgList.Substring(arduino.progS, arduino.progL), new[] { "a = 1", "print a", "goto 10" });
             }
             File.Delete(program);
+        }
+
+        [Fact]
+        public void FrameCutShortIsDroppedAndDisconnectReturns()
+        {
+            using (Board board = new Board("--stall"))
+            {
+                // The board is killed at the end of the using, which frees a receiver stuck in the
+                // cut frame, so a failing run ends too.
+                iArduinoTerminal arduino = new iArduinoTerminal(board.link, false);
+                Task window = Task.Run(() =>
+                {
+                    tickUntil(arduino, () => arduino.Pins[2].millis > 0);
+                    arduino.Dispose();
+                });
+                Assert.True(window.Wait(30000), "the receiver hung on the cut frame");
+            }
         }
 
         [Fact]
