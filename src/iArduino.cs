@@ -269,7 +269,7 @@ namespace arduinoMonitor
                 return;
 
             int	setting=serialPort1.ReadByte();
-            byte[] rxceho = new byte[2];
+            byte[] request = new byte[2];
             switch (setting)
             {
                 case (byte)iArduinoCmd.REPORT_PROTOCOL_VER:
@@ -300,9 +300,9 @@ namespace arduinoMonitor
                     // reportStatus counts completed reports; the tick routine treats more than 5
                     // as a finished cycle.
                     reportStatus ++;
-                    rxceho[0]=IAR_START_CHAR;
-                    rxceho[1]=(byte)iArduinoCmd.REPORT_VARIABLES;
-                    serialWrite(rxceho, 2);
+                    request[0]=IAR_START_CHAR;
+                    request[1]=(byte)iArduinoCmd.REPORT_VARIABLES;
+                    serialWrite(request, 2);
                     break;
 
                 case (byte)iArduinoCmd.REPORT_VARIABLES:
@@ -316,9 +316,9 @@ namespace arduinoMonitor
                         variables[i]=value;
                     }
                     reportStatus ++;
-                    rxceho[0]=IAR_START_CHAR;
-                    rxceho[1]=(byte)iArduinoCmd.REPORT_DIGITAL;
-                    serialWrite(rxceho, 2);
+                    request[0]=IAR_START_CHAR;
+                    request[1]=(byte)iArduinoCmd.REPORT_DIGITAL;
+                    serialWrite(request, 2);
                     break;
 
                 case (byte)iArduinoCmd.REPORT_DIGITAL:
@@ -350,9 +350,9 @@ namespace arduinoMonitor
                     }
 
                     reportStatus ++;
-                    rxceho[0]=IAR_START_CHAR;
-                    rxceho[1]=(byte)iArduinoCmd.REPORT_ANALOG;
-                    serialWrite(rxceho, 2);
+                    request[0]=IAR_START_CHAR;
+                    request[1]=(byte)iArduinoCmd.REPORT_ANALOG;
+                    serialWrite(request, 2);
                     break;
 
                 case (byte)iArduinoCmd.REPORT_ANALOG:
@@ -369,9 +369,9 @@ namespace arduinoMonitor
                         analog[i] = val;
                     }	
                     reportStatus ++;
-                    rxceho[0] = IAR_START_CHAR;
-                    rxceho[1] = (byte)iArduinoCmd.REPORT_OTHERS;
-                    serialWrite(rxceho, 2);
+                    request[0] = IAR_START_CHAR;
+                    request[1] = (byte)iArduinoCmd.REPORT_OTHERS;
+                    serialWrite(request, 2);
                     break;
 
                 case (byte)iArduinoCmd.REPORT_OTHERS:
@@ -456,21 +456,21 @@ namespace arduinoMonitor
                 // after connect or reset.
                 if (tick>200)
                 {
-                    byte[] rxceho = new byte[2];
-                    rxceho[0]=IAR_START_CHAR;
-                    rxceho[1]=(byte)iArduinoCmd.REPORT_PROTOCOL_VER;
-                    serialWrite(rxceho, 2);
+                    byte[] request = new byte[2];
+                    request[0]=IAR_START_CHAR;
+                    request[1]=(byte)iArduinoCmd.REPORT_PROTOCOL_VER;
+                    serialWrite(request, 2);
 
-                    rxceho[0]=IAR_START_CHAR;
-                    rxceho[1]=(byte)iArduinoCmd.REPORT_PROG_POS;
-                    serialWrite(rxceho, 2);
+                    request[0]=IAR_START_CHAR;
+                    request[1]=(byte)iArduinoCmd.REPORT_PROG_POS;
+                    serialWrite(request, 2);
                     // reportStatus is set before the time request so no second cycle starts while
                     // this one runs; the time reply then starts the chained requests.
                     reportStatus=1;
 
-                    rxceho[0]=IAR_START_CHAR;
-                    rxceho[1]=(byte)iArduinoCmd.REPORT_TIME;
-                    serialWrite(rxceho, 2);
+                    request[0]=IAR_START_CHAR;
+                    request[1]=(byte)iArduinoCmd.REPORT_TIME;
+                    serialWrite(request, 2);
                 }
             }
             if (monOff==true) {
