@@ -268,9 +268,9 @@ namespace arduinoMonitor
             if (!serialPort1.IsOpen)
                 return;
 
-            int	setting=serialPort1.ReadByte();
+            int	report=serialPort1.ReadByte();
             byte[] request = new byte[2];
-            switch (setting)
+            switch (report)
             {
                 case (byte)iArduinoCmd.REPORT_PROTOCOL_VER:
                     protoVersion = serialPort1.ReadByte();
