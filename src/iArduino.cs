@@ -625,8 +625,8 @@ namespace arduinoMonitor
                         {
                             if ((analogPinConf & (1 << i))==0)
                             {
-                                int[] k={4,6,8,9,10,12};
-                                int pin=k[i-6];
+                                int[] channelPins={4,6,8,9,10,12};
+                                int pin=channelPins[i-6];
                                 Pins[pin].mode = PinModes.ANALOG;
                                 Pins[pin].Input=analog[i];
                             }
