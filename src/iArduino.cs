@@ -293,7 +293,7 @@ namespace arduinoMonitor
                     for (int i=0;i<4; i++)
                     {
                         // Big-endian 32-bit value: bytes 00 00 01 F4 give 500 milliseconds.
-                        time = (uint)((time << 8) | (byte)serialPort1.ReadByte());
+                        time = (time << 8) | (byte)serialPort1.ReadByte();
                     }
                     ArduinoMillis = time;
 
