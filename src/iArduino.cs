@@ -765,7 +765,7 @@ namespace arduinoMonitor
                     byte2send.buf[byte2send.len++] = IAR_START_CHAR;
                     byte2send.buf[byte2send.len++] = (int)iArduinoCmd.SET_PINMODE;
                     byte2send.buf[byte2send.len++] = (byte)idx;
-                    byte2send.buf[byte2send.len++] = 0;
+                    byte2send.buf[byte2send.len++] = (byte)PinModes.INPUT;
                 }
             }
             else if (mode == PinModes.ANALOG)
@@ -779,7 +779,7 @@ namespace arduinoMonitor
                     byte2send.buf[byte2send.len++] = IAR_START_CHAR;
                     byte2send.buf[byte2send.len++] = (int)iArduinoCmd.SET_PINMODE;
                     byte2send.buf[byte2send.len++] = (byte)idx;
-                    byte2send.buf[byte2send.len++] = 2;
+                    byte2send.buf[byte2send.len++] = (byte)PinModes.ANALOG;
                 }
             }
             else if (mode == PinModes.SERVO)
@@ -809,7 +809,7 @@ namespace arduinoMonitor
                     byte2send.buf[byte2send.len++] = IAR_START_CHAR;
                     byte2send.buf[byte2send.len++] = (int)iArduinoCmd.SET_PINMODE;
                     byte2send.buf[byte2send.len++] = (byte)idx;
-                    byte2send.buf[byte2send.len++] = 1;
+                    byte2send.buf[byte2send.len++] = (byte)PinModes.OUTPUT;
                 }
             }
         }
